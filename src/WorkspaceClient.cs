@@ -63,9 +63,12 @@ namespace Magellan.Client
                     throw;
 
                 Log.Warn("Session expired - automatic relogin.");
-                WorkspaceClient.PublicKey =
-                    (RSAParameters) InternalInternalInvoke(_callGetPublicKey);
-                InternalInternalInvoke(_callLogin);
+                lock (this)
+                {
+                    WorkspaceClient.PublicKey =
+                        (RSAParameters) InternalInternalInvoke(_callGetPublicKey);
+                    InternalInternalInvoke(_callLogin);
+                }
                 Log.Warn("Session expired - automatic relogin succeeded.");
 
                 return InternalInvoke(m);
@@ -259,7 +262,7 @@ namespace Magellan.Client
                 stream = ((Attachment)(attachments[iNext++])).Stream;
                 stream.Position = 0;
 
-                bfr.BinaryContent = ((MemoryStream)stream).GetBuffer();
+                bfr.BinaryContent = ((MemoryStream)stream).ToArray();
             }
 
             // If there's another piece of content - it'll be a Trace object from the server.

@@ -63,10 +63,13 @@ namespace Magellan.Client.Tests
         {
             SessionKeyClass sessionKey = NewSessionKey();
             byte[] file = { 7, 0, 255, 3 };
+            // A stream filled by writing has spare capacity past its length.
+            MemoryStream fileStream = new MemoryStream();
+            fileStream.Write(file, 0, file.Length);
             AttachmentCollection attachments = new AttachmentCollection
             {
                 Packed(new BinaryFileResponse(), sessionKey),
-                new Attachment("application/octet-stream", new MemoryStream(file, 0, file.Length, false, true)),
+                new Attachment("application/octet-stream", fileStream),
                 Packed(new Trace(true) { QueryId = "query-7" }, sessionKey)
             };
 
