@@ -413,11 +413,10 @@ namespace Magellan.Client
 
             ClientProxy.Timeout = _connectionTimeout;
 
-            object publicKey = client.GetPublicKey();
+            PublicKey = client.GetPublicKey();
 
             ClientProxy.Timeout = _timeout;
 
-            PublicKey = (RSAParameters)publicKey;
             TripleDESCryptoServiceProvider cryptoServiceProvider = new TripleDESCryptoServiceProvider();
             cryptoServiceProvider.GenerateKey();
             cryptoServiceProvider.GenerateIV();
