@@ -250,7 +250,7 @@ namespace Magellan.Client
             Trace trace = new Trace(true);
 
             int iNext = 0;
-            System.IO.Stream stream = ((Attachment)(attachments[iNext++])).Stream;
+            System.IO.Stream stream = attachments[iNext++].Stream;
             Serializable deserializer = Serializable.FromStream(stream, null, sessionKey, trace);
             object result = deserializer.ac.Result;
 
@@ -259,7 +259,7 @@ namespace Magellan.Client
             BinaryFileResponse bfr = result as BinaryFileResponse;
             if (bfr != null)
             {
-                stream = ((Attachment)(attachments[iNext++])).Stream;
+                stream = attachments[iNext++].Stream;
                 stream.Position = 0;
 
                 bfr.BinaryContent = ((MemoryStream)stream).ToArray();
@@ -269,7 +269,7 @@ namespace Magellan.Client
             // If not, that's ok - it'll be null.
             if (attachments.Count > iNext)
             {
-                stream = ((Attachment)(attachments[iNext++])).Stream;
+                stream = attachments[iNext++].Stream;
                 deserializer = Serializable.FromStream(stream, null, sessionKey, trace);
                 Trace serverTrace = deserializer.ac.Result as Trace;
 
